@@ -1,0 +1,7 @@
+namespace LORDELIX.Messaging.Bus.Base
+{
+  public interface IMessageSubscription
+  {
+    bool HasMessages { get; }
+  }
+}
