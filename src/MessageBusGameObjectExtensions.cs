@@ -6,7 +6,10 @@ public static class MessageBusGameObjectExtensions
   {
     // Reuses the existing subscriber component so a game object never holds more than one; each
     // message type then gets its own item inside it.
-    var subscriber = gameObject.GetComponent<MessageBusSubscriber>() ?? gameObject.AddComponent<MessageBusSubscriber>();
+    var subscriber = gameObject.GetComponent<MessageBusSubscriber>();
+
+    if (subscriber == null)
+      subscriber = gameObject.AddComponent<MessageBusSubscriber>();
 
     subscriber.Subcribe<T>(messageKey);
 
@@ -15,7 +18,12 @@ public static class MessageBusGameObjectExtensions
 
   public static MessageBusSubscriber CreateSubscriber(this GameObject gameObject)
   {
-    return gameObject.GetComponent<MessageBusSubscriber>() ?? gameObject.AddComponent<MessageBusSubscriber>();
+    var subscriber = gameObject.GetComponent<MessageBusSubscriber>();
+
+    if (subscriber == null)
+      subscriber = gameObject.AddComponent<MessageBusSubscriber>();
+
+    return subscriber;
   }
 
   public static MessageBusSubscriber GetSubscriber(this GameObject gameObject)

@@ -133,7 +133,7 @@ public sealed class MessageBusSubscriber : MonoBehaviour
   {
     // Items with ProcessingType OnDemand still queue here unless the subscription consumes them on
     // arrival; this loop drains whatever is queued.
-    foreach (var item in Subscriptions.Values)
+    foreach (var item in new List<SubscriberItemBase>(Subscriptions.Values))
     {
       // Check the update interval type and invoke the Processing of the messages if the update interval is correct !
       if (item.UpdateInterval == UpdateInterval.Update)
@@ -143,7 +143,7 @@ public sealed class MessageBusSubscriber : MonoBehaviour
 
   private void LateUpdate()
   {
-    foreach (var item in Subscriptions.Values)
+    foreach (var item in new List<SubscriberItemBase>(Subscriptions.Values))
     {
       if (item.UpdateInterval == UpdateInterval.LateUpdate)
         item.ProcessMessages(this);
@@ -152,7 +152,7 @@ public sealed class MessageBusSubscriber : MonoBehaviour
 
   private void FixedUpdate()
   {
-    foreach (var item in Subscriptions.Values)
+    foreach (var item in new List<SubscriberItemBase>(Subscriptions.Values))
     {
       if (item.UpdateInterval == UpdateInterval.FixedUpdate)
         item.ProcessMessages(this);

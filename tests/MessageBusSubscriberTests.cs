@@ -49,7 +49,7 @@ public class MessageBusSubscriberTests
   {
     var go = new GameObject();
     var subscriber = go.SubcribeToMessage<string>("job2");
-    Listen<string>(subscriber);
+    Listen<string>(subscriber).OnMessagesReceived += (s, args) => s.Subcribe<int>("job2");
 
     MessageBusManager.Publish("job2", "first");
     MessageBusManager.Publish("job2", "second");
