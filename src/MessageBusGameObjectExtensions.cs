@@ -6,10 +6,7 @@ public static class MessageBusGameObjectExtensions
   {
     // Reuses the existing subscriber component so a game object never holds more than one; each
     // message type then gets its own item inside it.
-    var subscriber = gameObject.GetComponent<MessageBusSubscriber>();
-
-    if (subscriber == null)
-      subscriber = gameObject.AddComponent<MessageBusSubscriber>();
+    var subscriber = gameObject.CreateSubscriber();
 
     subscriber.Subcribe<T>(messageKey);
 
